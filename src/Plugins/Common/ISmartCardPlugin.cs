@@ -1,0 +1,9 @@
+using BLM;
+
+namespace Plugins.Common
+{
+    public interface ISmartCardPlugin
+    {
+        void Encode(PrintRowEventArgs args);
+    }
+}
