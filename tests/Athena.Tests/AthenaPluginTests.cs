@@ -49,8 +49,9 @@ namespace Athena.Tests
         public void ValidatedEncodingWithModeLeftOutAcceptsExpectedOutput()
         {
             Encode("", "/bin/echo", "-n OK");
+            Encode("", "/bin/echo", "OK");
 
-            Assert.Contains("Result is as expected: OK", messages);
+            Assert.Equal(2, messages.Count(m => m == "Result is as expected: OK"));
             Assert.Contains("card moved to station Smart", Logged);
         }
 

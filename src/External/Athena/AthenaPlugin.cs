@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace Plugins.Athena
@@ -72,17 +73,19 @@ namespace Plugins.Athena
 
                 if (config.Mode == AthenaConfigMode.PassParametersAndValidateOutput)
                 {
+                    Task<string> output = process.StandardOutput.ReadToEndAsync();
                     Logger.Debug($"Waiting after executing Athena external tool: " 
                         + config.TimeoutSecs);
                     
                     if (!process.WaitForExit((int)config.TimeoutSecs * 1000))
                     {
+                        process.Kill();
                         throw new TimeoutException("Timeout while waiting for Athena plugin to complete");
                     }
 
                     args.Report.Message("Reading external tool result");
                     Logger.Debug("Reading Athena external tool standard output");
-                    string stdout = process.StandardOutput.ReadToEnd();
+                    string stdout = output.Result.TrimEnd('\r', '\n');
                     Logger.Debug("Output is: " + stdout);
 
                     if (stdout != config.SuccessValue)
