@@ -77,7 +77,7 @@ namespace Plugins.Athena
                     Logger.Debug($"Waiting after executing Athena external tool: " 
                         + config.TimeoutSecs);
                     
-                    if (!process.WaitForExit((int)config.TimeoutSecs * 1000))
+                    if (!process.WaitForExit(config.TimeoutSecs * 1000))
                     {
                         process.Kill();
                         throw new TimeoutException("Timeout while waiting for Athena plugin to complete");
